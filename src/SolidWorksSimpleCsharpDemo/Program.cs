@@ -128,7 +128,7 @@ namespace WelleRio.Sample
 
             swApp.Visible = true;
 
-            ModelDoc2 swModel = (ModelDoc2)swApp.OpenDoc6("E:\\\\OnChain个人空间\\\\物料库\\\\2型非金属嵌件六角锁紧螺母GB6182\\\\2型非金属嵌件六角锁紧螺母.SLDASM", (int)swDocumentTypes_e.swDocASSEMBLY,
+            ModelDoc2 swModel = (ModelDoc2)swApp.OpenDoc6(partPath, (int)swDocumentTypes_e.swDocASSEMBLY,
                 (int)swOpenDocOptions_e.swOpenDocOptions_Silent, "", ref errors, ref warnings);
 
             // 强制获取Assembly接口（确保正确类型）
@@ -272,9 +272,9 @@ namespace WelleRio.Sample
             irc = sheetNames.Length;
 
             int i = 0;
-            object[] objs = new object[irc - 1];
-            DispatchWrapper[] sheets = new DispatchWrapper[irc - 1];
-            for (i = 0; i < irc - 1; i++)
+            object[] objs = new object[irc];
+            DispatchWrapper[] sheets = new DispatchWrapper[irc];
+            for (i = 0; i < irc; i++)
             {
 
                 swDrawing.ActivateSheet(sheetNames[i]);

@@ -140,6 +140,12 @@ public partial class SolidWorksMacro
         AttachSWEvents();
     }
 
+    public void AttachSWEvents()
+    {
+        assy.RenameItemNotify += assy_RenameItemNotify;
+        assy.RenamedDocumentNotify += assy_RenamedDocumentNotify;
+    }
+
     public int assy_RenameItemNotify(int entType, string oldName, string newName)
     {
         return 0;

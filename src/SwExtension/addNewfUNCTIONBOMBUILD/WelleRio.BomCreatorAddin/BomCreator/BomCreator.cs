@@ -1,4 +1,5 @@
 using SolidWorks.Interop.sldworks;
+using SolidWorks.Interop.swconst;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
@@ -33,7 +34,7 @@ namespace WelleRio.Sample
                 AddCustomProperty(part, "BOM_CustomProperty", node.CustomProperty);
 
                 // Insert the part into the assembly
-                InsertPartIntoAssembly(node.PartName, swAssembly, swApp);
+                InsertPartIntoAssembly($"{node.PartName}.SLDPRT", swAssembly, swApp);
 
 
                 // Recursively create the next child part if it exists
@@ -56,6 +57,15 @@ namespace WelleRio.Sample
         private static void InsertPartIntoAssembly(string partPath, AssemblyDoc swAssembly, ISldWorks swApp)
         {
             swAssembly.AddComponent(partPath, 0, 0, 0);
+        }
+
+        private static void AddCustomProperty(ModelDoc2 part, string propertyName, string propertyValue)
+        {
+            CustomPropertyManager swCustPropMgr = part.Extension.get_CustomPropertyManager("");
+            swCustPropMgr.Add3(propertyName, (int)swCustomInfoType_e.swCustomInfoText, propertyValue, (int)swCustomPropertyAddOption_e.swCustomPropertyReplaceValue);
+
+            // CreateNewPart saved the part before the property existed
+            part.Save();
         }
 
     }

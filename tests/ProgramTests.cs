@@ -64,7 +64,7 @@ namespace WelleRio.Sample.Tests
             }
             finally
             {
-                Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\BRANENIX");
+                Registry.CurrentUser.DeleteSubKeyTree(regPath);
             }
         }
 

@@ -154,10 +154,10 @@ namespace SolidWorks.Interop.sldworks
             return Lines.Where(l => l.StartsWith(kind + " ")).Select(l => l.Substring(kind.Length + 1));
         }
 
-        // Writes the document's lines to a file, its components renamed as given
-        internal static void Write(IEnumerable<string> lines, string path, Func<string, string> rename)
+        // A document's lines, its components renamed as given
+        internal static IEnumerable<string> Renamed(IEnumerable<string> lines, Func<string, string> rename)
         {
-            File.WriteAllLines(path, lines.Select(l => l.StartsWith("component ") ? "component " + rename(l.Substring(10)) : l));
+            return lines.Select(l => l.StartsWith("component ") ? "component " + rename(l.Substring(10)) : l);
         }
 
         public string GetTitle()
@@ -173,7 +173,7 @@ namespace SolidWorks.Interop.sldworks
 
         public void Save()
         {
-            Write(Lines, PathName, c => c);
+            File.WriteAllLines(PathName, Lines);
         }
 
         public int Save2(bool silent)
@@ -202,7 +202,7 @@ namespace SolidWorks.Interop.sldworks
                     .Concat(new[] { "ENDSEC;", "END-ISO-10303-21;" }));
                 return 0;
             }
-            Write(Lines, path, c => c);
+            File.WriteAllLines(path, Lines);
             if (PathName == null || ext == Path.GetExtension(PathName).ToUpper())
             {
                 PathName = path;
@@ -285,8 +285,8 @@ namespace SolidWorks.Interop.sldworks
                 return;
             Func<string, string> rename = c => c == path ? newPath : c;
             foreach (string file in references.References)
-                Write(File.ReadAllLines(file), file, rename);
-            Lines = Lines.Select(l => l == "component " + path ? "component " + newPath : l).ToList();
+                File.WriteAllLines(file, Renamed(File.ReadAllLines(file), rename).ToList());
+            Lines = Renamed(Lines, rename).ToList();
         }
     }
 
@@ -486,7 +486,7 @@ namespace SolidWorks.Interop.sldworks
             foreach (var p in map.Select(p => new { p.Value, Lines = File.ReadAllLines(p.Key) }).ToList())
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(p.Value));
-                ModelDoc2.Write(p.Lines, p.Value, rename);
+                File.WriteAllLines(p.Value, ModelDoc2.Renamed(p.Lines, rename));
             }
             return statuses;
         }

@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -20,8 +21,12 @@ namespace WelleRio.Sample.Tests
 
         static string Run(string folder, params string[] args)
         {
-            string bin = AppDomain.CurrentDomain.BaseDirectory;
-            var start = new ProcessStartInfo("mono", string.Join(" ", new[] { Path.Combine(bin, "SLDWORKS.exe"), Path.Combine(bin, "SolidWorksSimpleCsharpDemo.exe") }.Concat(args).Select(a => "\"" + a + "\"")))
+            return Mono(folder, new[] { "SLDWORKS.exe", "SolidWorksSimpleCsharpDemo.exe" }.Select(exe => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe)).Concat(args));
+        }
+
+        static string Mono(string folder, IEnumerable<string> args)
+        {
+            var start = new ProcessStartInfo("mono", string.Join(" ", args.Select(a => "\"" + a + "\"")))
             {
                 WorkingDirectory = folder,
                 UseShellExecute = false,
@@ -47,6 +52,8 @@ namespace WelleRio.Sample.Tests
             Assert.Contains("请提供至少一个属性名和值对", Run(folder, "-updateattr", "p.SLDPRT"));
             Assert.Contains("无效的属性格式: 版本", Run(folder, "-newPart", "p.SLDPRT", "版本"));
             Assert.False(File.Exists(Path.Combine(folder, "p.SLDPRT")));
+            // without SolidWorks running
+            Assert.Equal("SolidworksNotStart\n", Mono(folder, new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SolidWorksSimpleCsharpDemo.exe"), "-pdf", "d.SLDDRW" }));
         }
 
         [Fact]
@@ -110,6 +117,11 @@ namespace WelleRio.Sample.Tests
             Assert.Contains("版本=D\n状态=已发布\n材料=钢\n", Run(folder, "-readattr", "p.SLDPRT"));
             Run(folder, "-newAssem", "a.SLDASM", "版本=A");
             Assert.Equal(new[] { "property 版本=A" }, File.ReadAllLines(Path.Combine(folder, "a.SLDASM")));
+            // saves that fail are not reported as success
+            Assert.Equal("保存失败: nodir/n.SLDPRT\n", Run(folder, "-newPart", "nodir/n.SLDPRT", "版本=C"));
+            File.SetAttributes(Path.Combine(folder, "p.SLDPRT"), FileAttributes.ReadOnly);
+            Assert.Equal("保存失败: p.SLDPRT\n", Run(folder, "-updateattr", "p.SLDPRT", "版本=E"));
+            Assert.Contains("版本=D\n", Run(folder, "-readattr", "p.SLDPRT"));
         }
 
         [Fact]
@@ -121,6 +133,8 @@ namespace WelleRio.Sample.Tests
             Assert.Contains("success", Run(folder, "-part", "top.SLDASM", "版本=C"));
             Assert.Equal(new[] { "123.SLDPRT", "测试零部件.SLDPRT", "测试装配体.SLDASM", "后连接件-1111.SLDPRT" }.Select(n => "component " + Path.Combine(folder, n)),
                 File.ReadAllLines(Path.Combine(folder, "top.SLDASM")));
+            File.SetAttributes(Path.Combine(folder, "top.SLDASM"), FileAttributes.ReadOnly);
+            Assert.Equal("保存失败: top.SLDASM\n", Run(folder, "-part", "top.SLDASM", "版本=C"));
         }
 
         [Fact]

@@ -27,7 +27,11 @@ namespace WelleRio.Sample
         {
             setAttributes(swModel, attributes);
 
-            swModel.SaveAs(partPath);
+            if (!swModel.SaveAs(partPath))
+            {
+                Console.WriteLine("保存失败: " + partPath);
+                return 0;
+            }
             swApp.CloseDoc(partPath);
 
             return 1;
@@ -76,8 +80,12 @@ namespace WelleRio.Sample
 
             setAttributes(swModel, attributes);
 
-            // 保存并关闭文档
-            swModel.Save();
+            // 保存并关闭文档；保存失败时文档保持打开，属性不丢失
+            if (swModel.Save2(true) != 0)
+            {
+                Console.WriteLine("保存失败: " + partPath);
+                return 0;
+            }
             swApp.CloseDoc(partPath);
 
             return 1;

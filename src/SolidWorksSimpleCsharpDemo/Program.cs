@@ -25,7 +25,15 @@ namespace WelleRio.Sample
 
             // 尝试连接到正在运行的 SolidWorks 实例
             // 这就像是询问系统：“我要找的那个 SolidWorks.Application 小助手在哪里？”
-            app = (SldWorks)Marshal.GetActiveObject("SldWorks.Application");
+            try
+            {
+                app = (SldWorks)Marshal.GetActiveObject("SldWorks.Application");
+            }
+            catch (Exception)
+            {
+                // 没有正在运行的实例，交给 Main 提示
+                return null;
+            }
 
             try
             {
@@ -146,7 +154,11 @@ namespace WelleRio.Sample
             insertExistComponent(swModel, "后连接件-1111.SLDPRT", AssemblyTitle, swAssemblyDoc, swApp, attributes,"0");
 
             // 保存装配体文件
-            swModel.Save2(true);
+            if (swModel.Save2(true) != 0)
+            {
+                Console.WriteLine("保存失败: " + partPath);
+                return 0;
+            }
 
 
             return 1;
@@ -338,7 +350,10 @@ namespace WelleRio.Sample
                     }
                 }
 
-                newAssem(partPath, swApp, attributes);
+                if (newAssem(partPath, swApp, attributes) == 0)
+                {
+                    return;
+                }
             }
             else if (transferType == "-newPart")
             {
@@ -365,7 +380,10 @@ namespace WelleRio.Sample
                     }
                 }
 
-                newPart(partPath, swApp, attributes);
+                if (newPart(partPath, swApp, attributes) == 0)
+                {
+                    return;
+                }
             }
             else if (transferType == "-part")
             {
@@ -392,7 +410,10 @@ namespace WelleRio.Sample
                     }
                 }
 
-                openPart(partPath, swApp, attributes);
+                if (openPart(partPath, swApp, attributes) == 0)
+                {
+                    return;
+                }
             }
             else if (transferType == "-updateattr")
             {
@@ -420,7 +441,10 @@ namespace WelleRio.Sample
                 }
 
 
-                WriteAttr(partPath, attributes, swApp);
+                if (WriteAttr(partPath, attributes, swApp) == 0)
+                {
+                    return;
+                }
             }
             else if (transferType == "-readattr")
             {

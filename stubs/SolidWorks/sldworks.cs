@@ -171,15 +171,30 @@ namespace SolidWorks.Interop.sldworks
             return true;
         }
 
+        // A save that can't be made is answered with an error code, not thrown; a read-only file is refused, as on Windows
+        static int Write(string path, IEnumerable<string> lines)
+        {
+            try
+            {
+                if (File.Exists(path) && new FileInfo(path).IsReadOnly)
+                    return 1;
+                File.WriteAllLines(path, lines);
+                return 0;
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                return 1;
+            }
+        }
+
         public void Save()
         {
-            File.WriteAllLines(PathName, Lines);
+            Write(PathName, Lines);
         }
 
         public int Save2(bool silent)
         {
-            Save();
-            return 0;
+            return Write(PathName, Lines);
         }
 
         public bool SaveAs(string name)
@@ -196,13 +211,13 @@ namespace SolidWorks.Interop.sldworks
             if (ext == ".STEP" || ext == ".STP")
             {
                 int n = 0;
-                File.WriteAllLines(path, new[] { "ISO-10303-21;", "HEADER;", "FILE_NAME('" + Path.GetFileName(path) + "');", "ENDSEC;", "DATA;" }
+                return Write(path, new[] { "ISO-10303-21;", "HEADER;", "FILE_NAME('" + Path.GetFileName(path) + "');", "ENDSEC;", "DATA;" }
                     .Concat(new[] { PathName ?? Title }.Concat(Entries("component"))
                         .Select(c => "#" + ++n + "=PRODUCT('" + Path.GetFileNameWithoutExtension(c) + "','','',());"))
                     .Concat(new[] { "ENDSEC;", "END-ISO-10303-21;" }));
-                return 0;
             }
-            File.WriteAllLines(path, Lines);
+            if (Write(path, Lines) != 0)
+                return 1;
             if (PathName == null || ext == Path.GetExtension(PathName).ToUpper())
             {
                 PathName = path;

@@ -60,11 +60,11 @@ public partial class SolidWorksMacro
         packAndGo.SetSaveToName(true, targetAsmFolder); //全部设置到指定目录
 
         packAndGo.FlattenToSingleFolder = true;
-        // Step 5  添加一个前缀或后缀
+        // 添加一个前缀或后缀
         packAndGo.AddPrefix = AddPrefix;
         packAndGo.AddSuffix = AddSuffix;
 
-        // Step 6 替换路径和名字
+        // 替换路径和名字
         object testNames;
         object testsaveNames;
         string[] testarraysaveNames = new string[numberOfDocs - 1];
@@ -98,7 +98,7 @@ public partial class SolidWorksMacro
 
         packAndGo.SetDocumentSaveToNames(testarraysaveNames);
 
-        // Step 8 - Save the files and assembly
+        // Save the files and assembly
         modelDocExtension.SavePackAndGo(packAndGo);
         swApp.CloseAllDocuments(true);
     }

@@ -10,7 +10,7 @@ namespace WelleRio.Sample
         private static int newPart(string partPath, ISldWorks swApp, Dictionary<string, string> attributes)
         {
             // 创建新的零件
-            ModelDoc2 swModel = (ModelDoc2)(PartDoc)swApp.NewPart();
+            ModelDoc2 swModel = (ModelDoc2)swApp.NewPart();
 
             return saveNewDoc(swModel, partPath, swApp, attributes);
         }
@@ -18,7 +18,7 @@ namespace WelleRio.Sample
         private static int newAssem(string partPath, ISldWorks swApp, Dictionary<string, string> attributes)
         {
             // 创建新的装配体
-            ModelDoc2 swModel = (ModelDoc2)(AssemblyDoc)swApp.NewAssembly();
+            ModelDoc2 swModel = (ModelDoc2)swApp.NewAssembly();
 
             return saveNewDoc(swModel, partPath, swApp, attributes);
         }

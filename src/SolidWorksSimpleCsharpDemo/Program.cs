@@ -57,7 +57,7 @@ namespace WelleRio.Sample
 
 
 
-                            var flag = app.LoadAddIn(pdmAddinPath1);
+                            app.LoadAddIn(pdmAddinPath1);
 
 
 
@@ -72,7 +72,7 @@ namespace WelleRio.Sample
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
@@ -104,12 +104,11 @@ namespace WelleRio.Sample
         private static int insertNewAssemComponent(ModelDoc2 swModel, string name, String AssemblyTitle, AssemblyDoc swAssemblyDoc, ISldWorks swApp, Dictionary<string, string> attributes)
         {
             // 创建新的装配体
-            ModelDoc2 Newpart = (ModelDoc2)(AssemblyDoc)swApp.NewAssembly();
+            ModelDoc2 Newassem = (ModelDoc2)swApp.NewAssembly();
 
-            Newpart.SetTitle2(name);
-            String mrs = ".SLDASM";
-            string assemName = name + mrs;
-            Newpart.SaveAs(assemName);
+            Newassem.SetTitle2(name);
+            string assemName = name + ".SLDASM";
+            Newassem.SaveAs(assemName);
             insertExistComponent(swModel, assemName, AssemblyTitle, swAssemblyDoc, swApp, attributes, "1");
 
             return 1;
@@ -118,29 +117,28 @@ namespace WelleRio.Sample
         private static int insertNewPartComponent(ModelDoc2 swModel, string name,String AssemblyTitle,AssemblyDoc swAssemblyDoc,ISldWorks swApp, Dictionary<string, string> attributes)
         {
             // 创建新的零件
-            ModelDoc2 Newpart = (ModelDoc2)(PartDoc)swApp.NewPart();
+            ModelDoc2 Newpart = (ModelDoc2)swApp.NewPart();
 
             Newpart.SetTitle2(name);
-            String mrs = ".SLDPRT";
-            string partName = name + mrs;
+            string partName = name + ".SLDPRT";
             Newpart.SaveAs(partName);
             insertExistComponent(swModel, partName, AssemblyTitle, swAssemblyDoc, swApp, attributes,"1");
 
             return 1;
         }
 
-        private static int openPart(string partPath, ISldWorks swApp, Dictionary<string, string> attributes)
+        private static int openPart(string assemPath, ISldWorks swApp, Dictionary<string, string> attributes)
         {
             int errors = 0;
             int warnings = 0;
 
             swApp.Visible = true;
 
-            ModelDoc2 swModel = (ModelDoc2)swApp.OpenDoc6(partPath, (int)swDocumentTypes_e.swDocASSEMBLY,
+            ModelDoc2 swModel = (ModelDoc2)swApp.OpenDoc6(assemPath, (int)swDocumentTypes_e.swDocASSEMBLY,
                 (int)swOpenDocOptions_e.swOpenDocOptions_Silent, "", ref errors, ref warnings);
 
             // 强制获取Assembly接口（确保正确类型）
-            SolidWorks.Interop.sldworks.AssemblyDoc swAssemblyDoc = (SolidWorks.Interop.sldworks.AssemblyDoc)swModel;
+            AssemblyDoc swAssemblyDoc = (AssemblyDoc)swModel;
 
 
             String AssemblyTitle = swModel.GetTitle();
@@ -156,7 +154,7 @@ namespace WelleRio.Sample
             // 保存装配体文件
             if (swModel.Save2(true) != 0)
             {
-                Console.WriteLine("保存失败: " + partPath);
+                Console.WriteLine("保存失败: " + assemPath);
                 return 0;
             }
 
@@ -165,17 +163,17 @@ namespace WelleRio.Sample
         }
 
         private static void renameFiles(string path, ISldWorks swApp, Dictionary<string, string> attributes) {
-            SolidWorksMacro macl = new SolidWorksMacro();
-            macl.PackAndGo(swApp, path, System.IO.Path.GetDirectoryName(path), true, attributes, "", "", false);
+            SolidWorksMacro macro = new SolidWorksMacro();
+            macro.PackAndGo(swApp, path, System.IO.Path.GetDirectoryName(path), true, attributes, "", "", false);
 
             return;
         }
 
         private static void renameAddress(string path, ISldWorks swApp, Dictionary<string, string> attributes)
         {
-            SolidWorksMacro macl = new SolidWorksMacro();
+            SolidWorksMacro macro = new SolidWorksMacro();
 
-            macl.renameFiles(path, swApp, attributes);
+            macro.renameFiles(path, swApp, attributes);
         }
 
         private static int transformSmallStep(string transfermPath,ISldWorks swApp) {
@@ -219,26 +217,26 @@ namespace WelleRio.Sample
 
         private static int transformStep(string transfermPath, ISldWorks swApp) {
             string outputPath = null;
-            string outputPath2 = null;
+            string stepPath = null;
             int errors = 0;
             int warnings = 0;
             // 构建要导出的文件路径
             outputPath = System.IO.Path.ChangeExtension(transfermPath, ".SLDPRT");
 
-            ModelDoc2 swModel1 = (ModelDoc2)swApp.OpenDoc6(transfermPath, (int)swDocumentTypes_e.swDocASSEMBLY, (int)swOpenDocOptions_e.swOpenDocOptions_Silent, "", ref errors, ref warnings);
+            ModelDoc2 swModel = (ModelDoc2)swApp.OpenDoc6(transfermPath, (int)swDocumentTypes_e.swDocASSEMBLY, (int)swOpenDocOptions_e.swOpenDocOptions_Silent, "", ref errors, ref warnings);
             swApp.SetUserPreferenceIntegerValue((int)swUserPreferenceIntegerValue_e.swFeatureTreeNumFeaturesShownPerLevel, 3);
             swApp.ActivateDoc(transfermPath);
-            swModel1.SaveAs3(outputPath, (int)swSaveAsVersion_e.swSaveAsCurrentVersion, (int)swSaveAsOptions_e.swSaveAsOptions_Silent);
-            swModel1.Save2(true);
+            swModel.SaveAs3(outputPath, (int)swSaveAsVersion_e.swSaveAsCurrentVersion, (int)swSaveAsOptions_e.swSaveAsOptions_Silent);
+            swModel.Save2(true);
             swApp.CloseDoc(transfermPath);
 
             ModelDoc2 swNewModel = (ModelDoc2)swApp.OpenDoc6(outputPath, (int)swDocumentTypes_e.swDocPART, (int)swOpenDocOptions_e.swOpenDocOptions_Silent, "", ref errors, ref warnings);
 
             swApp.ActivateDoc(outputPath);
             // 构建要导出的文件路径
-            outputPath2 = System.IO.Path.ChangeExtension(transfermPath, ".STEP");
+            stepPath = System.IO.Path.ChangeExtension(transfermPath, ".STEP");
 
-            swNewModel.SaveAs3(outputPath2, (int)swSaveAsVersion_e.swSaveAsCurrentVersion, (int)swSaveAsOptions_e.swSaveAsOptions_Silent);
+            swNewModel.SaveAs3(stepPath, (int)swSaveAsVersion_e.swSaveAsCurrentVersion, (int)swSaveAsOptions_e.swSaveAsOptions_Silent);
             swApp.CloseDoc(outputPath);
             //关闭所有文档
             swApp.CloseAllDocuments(true);
@@ -280,19 +278,16 @@ namespace WelleRio.Sample
 
             sheetNames = (string[])swDrawing.GetSheetNames();
 
-            int irc = 0;
-            irc = sheetNames.Length;
+            int sheetCount = sheetNames.Length;
 
             int i = 0;
-            object[] objs = new object[irc];
-            DispatchWrapper[] sheets = new DispatchWrapper[irc];
-            for (i = 0; i < irc; i++)
+            DispatchWrapper[] sheets = new DispatchWrapper[sheetCount];
+            for (i = 0; i < sheetCount; i++)
             {
 
                 swDrawing.ActivateSheet(sheetNames[i]);
                 swSheet = (Sheet)swDrawing.GetCurrentSheet();
-                objs[i] = swSheet;
-                sheets[i] = new DispatchWrapper(objs[i]);
+                sheets[i] = new DispatchWrapper(swSheet);
             }
 
             exportData.SetSheets((int)swExportDataSheets_e.swExportData_ExportSpecifiedSheets, sheets);
